@@ -19,7 +19,7 @@ namespace Dorrevio.Service.ContainerAudit
         public int? Limit { get; set; }
 
         [Option('c', "conf", Required = false,
-            HelpText = "Configuration file path (default ~/.config/cbu/containeraudit.yaml).")]
+            HelpText = "Configuration file path (default ~/.config/cbu/audit.yaml).")]
         public string ConfigName { get; set; }
 
         /// <summary>

@@ -18,6 +18,7 @@ using Dorrevio.Net.Settings;
 using static Dorrevio.Net.Settings.AppSetting;
 using Dorrevio.Net.DataAccess.ContainerAudit;
 using Dorrevio.Net.DataAccess.Users;
+using Dorrevio.Net.Models;
 
 
 namespace Dorrevio.Service.ContainerAudit
@@ -44,7 +45,7 @@ namespace Dorrevio.Service.ContainerAudit
             {
                 if (!File.Exists(_mConfigName))
                 {
-                    log.Fatal($"No such file exists {_mConfigName}");
+                    Console.Error.WriteLine($"No such file exists {_mConfigName}");
                     Environment.Exit(1);
                 }
             }
