@@ -1,5 +1,5 @@
-// Stand-in, not the real services: a small local replacement for the identity service and object
-// storage that Dorrevio's code calls, serving the users and containers of a JSON data file.
+// Stand-in, not the real services: a small local replacement for the identity service, object
+// storage and the backup API that Dorrevio's code calls, serving the records of a JSON data file.
 // Run: dotnet run stubs/Standin.cs -- http://127.0.0.1:8088/ stubs/sample.json
 #nullable disable
 using System;
@@ -102,6 +102,13 @@ public static class Standin
             }
             var sizes = container["objects"].AsArray().Select(o => (long)o).ToList();
             return (200, new JsonObject { ["count"] = sizes.Count, ["bytes"] = sizes.Sum() });
+        }
+        if (path.Length > 3 && path[0] == "backup")
+        {
+            // backup/{version}/{backup/report, backup-configuration or agent}/{id}
+            var records = data["backupApi"][string.Join("/", path[2..^1])]?.AsArray();
+            var record = records?.FirstOrDefault(r => r["id"].ToString() == path[^1]);
+            return record == null ? (404, null) : (200, record);
         }
         return (404, null);
     }
