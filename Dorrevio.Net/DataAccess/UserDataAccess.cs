@@ -15,7 +15,7 @@ namespace Dorrevio.Net.DataAccess.Users
 				command.CommandText = "SELECT user_name FROM users WHERE user_domain_id = $id";
 				command.Parameters.AddWithValue("$id", userDomainId);
 				var name = (string)command.ExecuteScalar();
-				return name == null ? null : new User { UserDomainId = userDomainId, UserName = name };
+				return name == null ? null : new User { UserName = name };
 			}
 		}
 	}

@@ -18,7 +18,6 @@ namespace Dorrevio.Net.Models
 	/// </summary>
 	public class User
 	{
-		public int UserDomainId { get; set; }
 		public string UserName { get; set; }
 
 		public override string ToString()

@@ -25,7 +25,7 @@ namespace Dorrevio.Net.Settings
 		/// <summary>
 		/// The scalar values of the mapping found by following the keys from the root.
 		/// </summary>
-		public static Dictionary<string, string> GetSection(params string[] keys)
+		internal static Dictionary<string, string> GetSection(params string[] keys)
 		{
 			var node = keys.Aggregate(_root, (n, key) => (YamlMappingNode)n[key]);
 			return node.Children.Where(c => c.Value is YamlScalarNode)
