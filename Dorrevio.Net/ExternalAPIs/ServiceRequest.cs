@@ -30,12 +30,11 @@ namespace Dorrevio.Net.ExternalAPIs
 			_headers = headers;
 		}
 
-		public WebRequest CreateRequest()
+		public void CreateRequest()
 		{
 			WebRequest = WebRequest.Create(_uri);
 			WebRequest.Method = _verb.ToString();
 			WebRequest.Headers.Add(_headers);
-			return WebRequest;
 		}
 
 		/// <summary>
