@@ -1,7 +1,7 @@
 // Example host for CloudBackup: loads the YAML config, signs in, and prints what each call reads
 // from the backup API of the datacenter.
 // Run: dotnet run examples/CloudBackupExample.cs -- CONFIG USER PASSWORD DATACENTER BACKUP_ID CONFIGURATION_ID
-#:project ../002_DorrevioNetSiblingAPIs
+#:project ../Dorrevio.Net.SiblingAPIs
 #:property PublishAot=false
 using System;
 using Newtonsoft.Json;
