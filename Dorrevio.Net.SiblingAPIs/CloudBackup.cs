@@ -71,7 +71,6 @@ namespace Dorrevio.Net.SiblingAPIs
 			var uri = new Uri($"{configSettings.AppSettings[WEBSITE_SETTING.BACKUP_STAAS_API.ToString()]}/{configSettings.AppSettings[WEBSITE_SETTING.BACKUP_STAAS_API_VERSION.ToString()]}/backup/report/{backupId}");
 			//We need the active Login Ticket for IAuth token to match with usage as we need to ping backup api
 
-			LoginTicketManager.GetActiveLoginTicket();
 			// The call authenticates as the current user through the active login ticket; the
 			// remote service decides access from that token.
 			string token = LoginTicketManager.GetActiveLoginTicket().CloudFilesToken;

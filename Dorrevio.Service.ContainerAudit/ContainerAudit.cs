@@ -232,8 +232,8 @@ namespace Dorrevio.Service.ContainerAudit
                     // For a user without the admin role, the admin of that user's cloud account is
                     // looked up and signed in instead. The resulting ticket replaces the user's
                     // own.
-                    var aa = CloudAuth_v2_0.GetUserAdmin(ticket.AuthToken, ticket.KeystoneUserId);
-                    ticket = _authenticationManager.Authenticate(aa.username);
+                    var accountAdmin = CloudAuth_v2_0.GetUserAdmin(ticket.AuthToken, ticket.KeystoneUserId);
+                    ticket = _authenticationManager.Authenticate(accountAdmin.username);
                 }
 
                 // A null ticket, whether from the user's sign-in or the admin's, counts as a

@@ -15,7 +15,7 @@ namespace Dorrevio.Service.ContainerAudit
     {
         public static string TodoDesc(this MachineAgent agent, bool with_stats = false)
         {
-            var name = agent.ID;
+            var agent_id = agent.ID;
             var acct = agent.CloudAccountId;
             // Only the part after the last underscore is shown. A name without an underscore is
             // shown whole.
@@ -24,7 +24,7 @@ namespace Dorrevio.Service.ContainerAudit
             var size = agent.TotalStorage;
 
             // The format is account::agent id::container.
-            var desc = $"{acct}::{name}::{container_name}";
+            var desc = $"{acct}::{agent_id}::{container_name}";
             if (with_stats) desc = $"{desc} ({objects} objects, {size} bytes)";
 
             return desc;

@@ -155,10 +155,10 @@ namespace Dorrevio.Service.ContainerAudit
                 service.RunScan(_mMode, _mOptions.Limit, _mOptions.SkipTo);
 
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
                 // Any error not handled inside the scan ends here with exit code 1.
-                log.Fatal("Unexpected Error Occurred !!", exx);
+                log.Fatal("Unexpected Error Occurred !!", ex);
                 Environment.Exit(1);
             }
             finally
